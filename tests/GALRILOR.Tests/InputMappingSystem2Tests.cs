@@ -9,6 +9,16 @@ namespace GALRILOR.Tests
     [Collection("InputMappingSystem")]
     public class InputMappingSystem2Tests
     {
+        BlockingCollection<string> events = new BlockingCollection<string>();
+
+        void Initialize()
+        {
+            InputMappingSystem2.InitializeInputMappingSystem(
+                (js, button, value) => events.Add("button " + js + " " + button + " " + value),
+                (js, pov, value) => events.Add("pov " + js + " " + pov + " " + value),
+                (js, axis, value) => events.Add("axis " + js + " " + axis + " " + value), 10);
+        }
+
         [Fact]
         public void PollingReportsButtonPovAndAxisToTheirHandlers()
         {
@@ -16,11 +26,7 @@ namespace GALRILOR.Tests
                 .AddObject(ObjectGuid.Button, 0, "Trigger")
                 .AddObject(ObjectGuid.PovController, 0, "Hat")
                 .AddObject(ObjectGuid.XAxis, 0, "X Axis");
-            BlockingCollection<string> events = new BlockingCollection<string>();
-            InputMappingSystem2.InitializeInputMappingSystem(
-                (js, button, value) => events.Add("button " + js + " " + button + " " + value),
-                (js, pov, value) => events.Add("pov " + js + " " + pov + " " + value),
-                (js, axis, value) => events.Add("axis " + js + " " + axis + " " + value), 10);
+            Initialize();
             try
             {
                 pad.SetState(s => s.Buttons[0] = true);
@@ -39,7 +45,66 @@ namespace GALRILOR.Tests
             }
         }
 
-        static string Next(BlockingCollection<string> events)
+        [Fact]
+        public void AxisMovesBelowTheMinimumDeltaAreNotReportedUntilSetPollDeltaLowersIt()
+        {
+            SimulatedController pad = SimulatedController.Attach("Flight Stick")
+                .AddObject(ObjectGuid.Button, 0, "Trigger")
+                .AddObject(ObjectGuid.YAxis, 0, "Y Axis");
+            pad.SetState(s => s.Y = 32767);
+            Initialize();
+            try
+            {
+                pad.SetState(s => { s.Y = 33267; s.Buttons[0] = true; });
+                Assert.Equal("button 0 0 1", Next(events));
+                pad.SetState(s => s.Buttons[0] = false);
+                Assert.Equal("button 0 0 0", Next(events));
+                Assert.Empty(events);
+
+                InputMappingSystem2.SetPollDelta(10, 100);
+                Assert.Equal("axis 0 YAxis 33267", Next(events));
+            }
+            finally
+            {
+                InputMappingSystem2.CleanupInputMappingSystem();
+                pad.Detach();
+            }
+        }
+
+        [Fact]
+        public void OnlyTheFirst33ButtonsOfAnX56OrX55AreReported()
+        {
+            SimulatedController pad = SimulatedController.Attach("Saitek Pro Flight X-56 Rhino Throttle")
+                .AddObject(ObjectGuid.Button, 32, "Button 33")
+                .AddObject(ObjectGuid.Button, 33, "Button 34");
+            Initialize();
+            try
+            {
+                pad.SetState(s => { s.Buttons[33] = true; s.Buttons[32] = true; });
+                Assert.Equal("button 0 32 1", Next(events));
+                pad.SetState(s => s.Buttons[32] = false);
+                Assert.Equal("button 0 32 0", Next(events));
+                Assert.Empty(events);
+            }
+            finally
+            {
+                InputMappingSystem2.CleanupInputMappingSystem();
+                pad.Detach();
+            }
+        }
+
+        [Fact]
+        public void KeyNamesConvertToHumanReadableAndBack()
+        {
+            string vkeys = "Ctrl+Num_8+VK_NUMPAD8+VK_LBRACKET+VK_ADD";
+            Assert.Equal("Ctrl+uparrow+Num_8+[+add", InputMappingSystem2.ConvertVKeyToHumanReadableKey(vkeys));
+            Assert.Equal(vkeys, InputMappingSystem2.ConvertHumanReadableKeyToVKey("Ctrl+uparrow+Num_8+[+add"));
+
+            Assert.Equal("Shift+,+Num_8", InputMappingSystem.ConvertVKeyToHumanReadableKey("Shift+VK_COMMA+VK_NUMPAD8"));
+            Assert.Equal("Shift+VK_COMMA+VK_NUMPAD8", InputMappingSystem.ConvertHumanReadableKeyToVKey("Shift+,+Num_8"));
+        }
+
+        internal static string Next(BlockingCollection<string> events)
         {
             string e;
             Assert.True(events.TryTake(out e, TimeSpan.FromSeconds(5)), "no event within 5 s");

@@ -314,6 +314,7 @@ namespace DRADEREX
                 {
                     if (Joysticks[i].POVs.ContainsKey(j))
                         Joysticks[i].POVs[j].SetState(state.PointOfViewControllers[j]);
+                }
 
                     #region Scan and group axis
                     foreach (var d in Joysticks[i].Axes)
@@ -358,7 +359,6 @@ namespace DRADEREX
                         d.Value.SetState(axisval);
                     }
                     #endregion
-                }
                 }
                 catch { }  //meh
             }
