@@ -12,7 +12,7 @@ namespace SharpDX.DirectInput
 
     public enum DeviceEnumerationFlags { AttachedOnly }
 
-    public enum DeviceAxisMode { Absolute, Relative }
+    public enum DeviceAxisMode { Absolute }
 
     public static class ObjectGuid
     {
@@ -135,7 +135,7 @@ namespace SharpDX.DirectInput
 
     public class DirectInput : IDisposable
     {
-        public bool IsDisposed { get; private set; }
+        internal bool IsDisposed { get; private set; }
 
         public IList<DeviceInstance> GetDevices(DeviceClass deviceClass, DeviceEnumerationFlags flags)
         {

@@ -7,9 +7,10 @@ using Xunit;
 namespace GALRILOR.Tests
 {
     [Collection("InputMappingSystem")]
-    public class InputMappingSystem2Tests
+    public class InputMappingSystem2Tests : IDisposable
     {
         BlockingCollection<string> events = new BlockingCollection<string>();
+        SimulatedController pad;
 
         void Initialize()
         {
@@ -19,78 +20,63 @@ namespace GALRILOR.Tests
                 (js, axis, value) => events.Add("axis " + js + " " + axis + " " + value), 10);
         }
 
-        [Fact]
-        public void PollingReportsButtonPovAndAxisToTheirHandlers()
+        public void Dispose()
         {
-            SimulatedController pad = SimulatedController.Attach("Flight Stick")
-                .AddObject(ObjectGuid.Button, 0, "Trigger")
-                .AddObject(ObjectGuid.PovController, 0, "Hat")
-                .AddObject(ObjectGuid.XAxis, 0, "X Axis");
-            Initialize();
-            try
-            {
-                pad.SetState(s => s.Buttons[0] = true);
-                Assert.Equal("button 0 0 1", Next(events));
-                pad.SetState(s => s.Buttons[0] = false);
-                Assert.Equal("button 0 0 0", Next(events));
-                pad.SetState(s => s.PointOfViewControllers[0] = 9000);
-                Assert.Equal("pov 0 0 9000", Next(events));
-                pad.SetState(s => s.X = 2000);
-                Assert.Equal("axis 0 XAxis 2000", Next(events));
-            }
-            finally
+            if (pad != null)
             {
                 InputMappingSystem2.CleanupInputMappingSystem();
                 pad.Detach();
             }
+        }
+
+        [Fact]
+        public void PollingReportsButtonPovAndAxisToTheirHandlers()
+        {
+            pad = SimulatedController.Attach("Flight Stick")
+                .AddObject(ObjectGuid.Button, 0, "Trigger")
+                .AddObject(ObjectGuid.PovController, 0, "Hat")
+                .AddObject(ObjectGuid.XAxis, 0, "X Axis");
+            Initialize();
+            pad.SetState(s => s.Buttons[0] = true);
+            Assert.Equal("button 0 0 1", Next(events));
+            pad.SetState(s => s.Buttons[0] = false);
+            Assert.Equal("button 0 0 0", Next(events));
+            pad.SetState(s => s.PointOfViewControllers[0] = 9000);
+            Assert.Equal("pov 0 0 9000", Next(events));
+            pad.SetState(s => s.X = 2000);
+            Assert.Equal("axis 0 XAxis 2000", Next(events));
         }
 
         [Fact]
         public void AxisMovesBelowTheMinimumDeltaAreNotReportedUntilSetPollDeltaLowersIt()
         {
-            SimulatedController pad = SimulatedController.Attach("Flight Stick")
+            pad = SimulatedController.Attach("Flight Stick")
                 .AddObject(ObjectGuid.Button, 0, "Trigger")
                 .AddObject(ObjectGuid.YAxis, 0, "Y Axis");
             pad.SetState(s => s.Y = 32767);
             Initialize();
-            try
-            {
-                pad.SetState(s => { s.Y = 33267; s.Buttons[0] = true; });
-                Assert.Equal("button 0 0 1", Next(events));
-                pad.SetState(s => s.Buttons[0] = false);
-                Assert.Equal("button 0 0 0", Next(events));
-                Assert.Empty(events);
+            pad.SetState(s => { s.Y = 33267; s.Buttons[0] = true; });
+            Assert.Equal("button 0 0 1", Next(events));
+            pad.SetState(s => s.Buttons[0] = false);
+            Assert.Equal("button 0 0 0", Next(events));
+            Assert.Empty(events);
 
-                InputMappingSystem2.SetPollDelta(10, 100);
-                Assert.Equal("axis 0 YAxis 33267", Next(events));
-            }
-            finally
-            {
-                InputMappingSystem2.CleanupInputMappingSystem();
-                pad.Detach();
-            }
+            InputMappingSystem2.SetPollDelta(10, 100);
+            Assert.Equal("axis 0 YAxis 33267", Next(events));
         }
 
         [Fact]
         public void OnlyTheFirst33ButtonsOfAnX56OrX55AreReported()
         {
-            SimulatedController pad = SimulatedController.Attach("Saitek Pro Flight X-56 Rhino Throttle")
+            pad = SimulatedController.Attach("Saitek Pro Flight X-56 Rhino Throttle")
                 .AddObject(ObjectGuid.Button, 32, "Button 33")
                 .AddObject(ObjectGuid.Button, 33, "Button 34");
             Initialize();
-            try
-            {
-                pad.SetState(s => { s.Buttons[33] = true; s.Buttons[32] = true; });
-                Assert.Equal("button 0 32 1", Next(events));
-                pad.SetState(s => s.Buttons[32] = false);
-                Assert.Equal("button 0 32 0", Next(events));
-                Assert.Empty(events);
-            }
-            finally
-            {
-                InputMappingSystem2.CleanupInputMappingSystem();
-                pad.Detach();
-            }
+            pad.SetState(s => { s.Buttons[33] = true; s.Buttons[32] = true; });
+            Assert.Equal("button 0 32 1", Next(events));
+            pad.SetState(s => s.Buttons[32] = false);
+            Assert.Equal("button 0 32 0", Next(events));
+            Assert.Empty(events);
         }
 
         [Fact]
