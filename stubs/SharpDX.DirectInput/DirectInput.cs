@@ -84,8 +84,8 @@ namespace SharpDX.DirectInput
 
         private readonly JoystickState state = new JoystickState();
 
-        public Guid InstanceGuid { get; } = Guid.NewGuid();
-        public string Name { get; }
+        internal Guid InstanceGuid { get; } = Guid.NewGuid();
+        internal string Name { get; }
         internal List<DeviceObjectInstance> Objects { get; } = new List<DeviceObjectInstance>();
 
         private SimulatedController(string name)
