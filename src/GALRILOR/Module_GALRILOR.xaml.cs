@@ -819,8 +819,8 @@ namespace GALRILOR
                 if (cmb_unit.SelectedIndex != unit)
                 {
                     cmb_unit.SelectedIndex = unit;
-                    unitinit = true;
                 }
+                unitinit = true;
             }
         }
     }

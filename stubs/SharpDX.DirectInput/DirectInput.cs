@@ -151,11 +151,12 @@ namespace SharpDX.DirectInput
         }
     }
 
-    public class Joystick
+    public class Joystick : IDisposable
     {
         private readonly DirectInput directInput;
         private readonly SimulatedController controller;
         private bool acquired;
+        private bool disposed;
 
         public DeviceProperties Properties { get; }
 
@@ -171,7 +172,13 @@ namespace SharpDX.DirectInput
 
         public bool IsDisposed
         {
-            get { return directInput.IsDisposed; }
+            get { return disposed || directInput.IsDisposed; }
+        }
+
+        public void Dispose()
+        {
+            acquired = false;
+            disposed = true;
         }
 
         public void Acquire()

@@ -33,6 +33,18 @@ namespace GALRILOR.Tests
             Assert.Equal("Ctrl+VK_COMMA", loaded.GenerateINIString());
             Assert.Equal("Ctrl+,", loaded.GenerateHumanReadableString());
 
+            KeyButtonMappingInstance2 two = new KeyButtonMappingInstance2();
+            two.AddKey(Key.LeftCtrl);
+            two.AddKey(Key.LeftShift);
+            two.AddKey(Key.A);
+            loaded.LoadFromDataString(two.GenerateDataString());
+            Assert.Equal("key:Ctrl+Shift+A", loaded.GenerateDataString());
+            two.Clear();
+            two.AddKey(Key.A);
+            two.AddKey(Key.B);
+            loaded.LoadFromINIString(two.GenerateINIString());
+            Assert.Equal("A+B", loaded.GenerateINIString());
+
             KeyButtonMappingInstance2 button = new KeyButtonMappingInstance2();
             Assert.True(button.AddEvent(guid, 3, -1, "Stick, Pro", "Trigger", 0));
             loaded.LoadFromDataString(button.GenerateDataString());

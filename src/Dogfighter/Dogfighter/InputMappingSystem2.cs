@@ -496,7 +496,11 @@ namespace DRADEREX
 
                         #endregion
                     }
-                    catch { }  //meh
+                    catch
+                    {
+                        //input lost or device unplugged: acquire it again for the next poll
+                        try { DRADEREX.InputMappingSystem2.Joysticks[i].Device.Acquire(); } catch { }
+                    }
                 }
                 Thread.Sleep(PollSleepTime);
             }
@@ -513,6 +517,11 @@ namespace DRADEREX
                     jsthread.Join();
                     endjsthread = false;
                 }
+            }
+            foreach (JoystickObject joystick in Joysticks)
+            {
+                joystick.Device.Unacquire();
+                joystick.Device.Dispose();
             }
             Joysticks.Clear();
             

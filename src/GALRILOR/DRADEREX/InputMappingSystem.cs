@@ -399,6 +399,8 @@ namespace DRADEREX
 					}
 					catch
 					{
+						// input lost or device unplugged: acquire it again for the next poll
+						try { Joysticks[js].JoystickDevice.Acquire(); } catch { }
 					}
 				}
 				Thread.Sleep(PollSleepTime);
@@ -412,10 +414,14 @@ namespace DRADEREX
 				jsthread.Join();
 				endjsthread = false;
 			}
+			foreach (JoystickObject jsObject in Joysticks)
+			{
+				jsObject.JoystickDevice.Unacquire();
+				jsObject.JoystickDevice.Dispose();
+			}
 			Joysticks.Clear();
 			if (directinput != null)
 				directinput.Dispose();
-			// note: JoystickObject cleanup is done in destructor
 		}
 	}
 }

@@ -70,7 +70,7 @@ namespace DRADEREX
                try
                {
                   Guid.TryParse(replay[2], out theGuid);
-                  int.TryParse(replay[3], out theID);
+                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
 
                   JoystickName = replay[0].Replace("VK_COMMA", ",");
                   ButtonName = replay[1].Replace("VK_COMMA", ",");

@@ -104,7 +104,7 @@ namespace DRADEREX
                try
                {
                   Guid.TryParse(replay[2], out theGuid);
-                  int.TryParse(replay[3], out theID);
+                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
 
                   JoystickName = replay[0].Replace("VK_COMMA", ",");
                   ButtonName = replay[1].Replace("VK_COMMA", ",");
@@ -133,7 +133,7 @@ namespace DRADEREX
                try
                {
                   Guid.TryParse(replay[2], out theGuid);
-                  int.TryParse(replay[3], out theID);
+                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
 
                   JoystickName = replay[0].Replace("VK_COMMA", ",");
                   POVName = replay[1].Replace("VK_COMMA", ",");
@@ -450,6 +450,7 @@ namespace DRADEREX
       /// <param name="source">Object to copy from</param>
       public void CopyK(KeyButtonMappingInstance2 source)
       {
+         Keys.Clear();
          foreach (KeyValuePair<Key, Boolean> key in source.Keys)
          {
             Keys[key.Key] = source.Keys[key.Key];
@@ -527,13 +528,13 @@ namespace DRADEREX
             }
             else
             {
-               ret2 = InputMappingSystem2.KeyToStringMap[key.Key];
+               ret2 += (ret2 != "" ? "+" : "") + InputMappingSystem2.KeyToStringMap[key.Key];
             }
-            if (ctrl != "") { ret = ctrl; ret += "+";  }
-            if (alt != "") { ret = alt; ret += "+";  }
-            if (shift != "") { ret = shift; ret += "+";  }
-            ret = ret + ret2;
          }
+         if (ctrl != "") { ret = ctrl; ret += "+";  }
+         if (alt != "") { ret += alt; ret += "+";  }
+         if (shift != "") { ret += shift; ret += "+";  }
+         ret = ret + ret2;
          return ret;
       }
 
