@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace SharpDX.DirectInput
 {
-    public enum DeviceClass { GameControl, GameController }
+    public enum DeviceClass { GameControl }
 
     public enum DeviceEnumerationFlags { AttachedOnly }
 

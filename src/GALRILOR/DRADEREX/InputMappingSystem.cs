@@ -271,7 +271,7 @@ namespace DRADEREX
 			Joysticks = new List<JoystickObject>();
 
 			// Collect all device instances
-			var devices = directinput.GetDevices(DeviceClass.GameController, DeviceEnumerationFlags.AttachedOnly);
+			var devices = directinput.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly);
 			foreach (DeviceInstance device in devices)
 			{
 				// Create device
