@@ -142,8 +142,7 @@ namespace DRADEREX
 
                   if (replay[3].StartsWith("^",StringComparison.CurrentCultureIgnoreCase))
                   {
-                     String s = replay[3].Substring(1);
-                     AxisName = s;
+                     AxisName = replay[3].Substring(1);
                      Reverse = true;
                   }
                   else

@@ -61,8 +61,6 @@ namespace DRADEREX
             return;
          }
 
-         String lower = Data.ToLower();
-
          Mode = MappingMode.MappingMode_Keys;
 
          //MappingMode_Keys
@@ -139,9 +137,7 @@ namespace DRADEREX
                   POVName = replay[1].Replace("VK_COMMA", ",");
                   InstanceGuid = theGuid;
                   POVID = theID;
-                  int theD = 0;
-                  int.TryParse(replay[4], out theD);
-                  this.Data = theD;
+                  int.TryParse(replay[4], out this.Data);
                }
                catch
                {
