@@ -126,28 +126,28 @@ namespace DRADEREX
 
          if (Data.StartsWith("axis:", StringComparison.CurrentCultureIgnoreCase))
          {
-            String[] replay = Data.Substring(5).Split(',');
+            String[] parts = Data.Substring(5).Split(',');
 
-            if (replay.Length == 4)
+            if (parts.Length == 4)
             {
                Guid theGuid = Guid.Empty;
                try
                {
-                  Guid.TryParse(replay[2], out theGuid);
+                  Guid.TryParse(parts[2], out theGuid);
 
-                  JoystickName = replay[0].Replace("VK_COMMA", ",");
-                  AxisFriendlyName = replay[1].Replace("VK_COMMA", ",");
+                  JoystickName = parts[0].Replace("VK_COMMA", ",");
+                  AxisFriendlyName = parts[1].Replace("VK_COMMA", ",");
                   InstanceGuid = theGuid;
 
 
-                  if (replay[3].StartsWith("^",StringComparison.CurrentCultureIgnoreCase))
+                  if (parts[3].StartsWith("^",StringComparison.CurrentCultureIgnoreCase))
                   {
-                     AxisName = replay[3].Substring(1);
+                     AxisName = parts[3].Substring(1);
                      Reverse = true;
                   }
                   else
                   {
-                     AxisName = replay[3];
+                     AxisName = parts[3];
                      Reverse = false;
                   }
                }

@@ -61,19 +61,19 @@ namespace DRADEREX
             Mode = MappingMode.MappingMode_Joystick;
 
             //MappingMode_Joystick
-            String[] replay = Data.Substring(7).Split(',');
+            String[] parts = Data.Substring(7).Split(',');
 
-            if (replay.Length == 4)
+            if (parts.Length == 4)
             {
                Guid theGuid = Guid.Empty;
                int theID = -1;
                try
                {
-                  Guid.TryParse(replay[2], out theGuid);
-                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
+                  Guid.TryParse(parts[2], out theGuid);
+                  if (!int.TryParse(parts[3], out theID)) { theID = -1; }
 
-                  JoystickName = replay[0].Replace("VK_COMMA", ",");
-                  ButtonName = replay[1].Replace("VK_COMMA", ",");
+                  JoystickName = parts[0].Replace("VK_COMMA", ",");
+                  ButtonName = parts[1].Replace("VK_COMMA", ",");
                   InstanceGuid = theGuid;
                   ButtonID = theID;
                }
@@ -89,9 +89,9 @@ namespace DRADEREX
             Mode = MappingMode.MappingMode_Keys;
 
             //MappingMode_Keys
-            String[] replay = Data.Substring(4).Split('+');
+            String[] parts = Data.Substring(4).Split('+');
 
-            foreach (String sz in replay)
+            foreach (String sz in parts)
             {
                if (InputMappingSystem.StringToKeyMap.ContainsKey(sz))
                {

@@ -64,9 +64,9 @@ namespace DRADEREX
          Mode = MappingMode.MappingMode_Keys;
 
          //MappingMode_Keys
-         String[] replay = Data.Split('+');
+         String[] parts = Data.Split('+');
 
-         foreach (String sz in replay)
+         foreach (String sz in parts)
          {
             if (InputMappingSystem2.StringToKeyMap.ContainsKey(sz))
             {
@@ -93,19 +93,19 @@ namespace DRADEREX
             Mode = MappingMode.MappingMode_Joystick;
 
             //MappingMode_Joystick
-            String[] replay = Data.Substring(7).Split(',');
+            String[] parts = Data.Substring(7).Split(',');
 
-            if (replay.Length == 4)
+            if (parts.Length == 4)
             {
                Guid theGuid = Guid.Empty;
                int theID = -1;
                try
                {
-                  Guid.TryParse(replay[2], out theGuid);
-                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
+                  Guid.TryParse(parts[2], out theGuid);
+                  if (!int.TryParse(parts[3], out theID)) { theID = -1; }
 
-                  JoystickName = replay[0].Replace("VK_COMMA", ",");
-                  ButtonName = replay[1].Replace("VK_COMMA", ",");
+                  JoystickName = parts[0].Replace("VK_COMMA", ",");
+                  ButtonName = parts[1].Replace("VK_COMMA", ",");
                   InstanceGuid = theGuid;
                   ButtonID = theID;
                }
@@ -122,22 +122,22 @@ namespace DRADEREX
             Mode = MappingMode.MappingMode_Joystick;
 
             //MappingMode_Joystick
-            String[] replay = Data.Substring(4).Split(',');
+            String[] parts = Data.Substring(4).Split(',');
 
-            if (replay.Length == 5)
+            if (parts.Length == 5)
             {
                Guid theGuid = Guid.Empty;
                int theID = -1;
                try
                {
-                  Guid.TryParse(replay[2], out theGuid);
-                  if (!int.TryParse(replay[3], out theID)) { theID = -1; }
+                  Guid.TryParse(parts[2], out theGuid);
+                  if (!int.TryParse(parts[3], out theID)) { theID = -1; }
 
-                  JoystickName = replay[0].Replace("VK_COMMA", ",");
-                  POVName = replay[1].Replace("VK_COMMA", ",");
+                  JoystickName = parts[0].Replace("VK_COMMA", ",");
+                  POVName = parts[1].Replace("VK_COMMA", ",");
                   InstanceGuid = theGuid;
                   POVID = theID;
-                  int.TryParse(replay[4], out this.Data);
+                  int.TryParse(parts[4], out this.Data);
                }
                catch
                {
@@ -152,9 +152,9 @@ namespace DRADEREX
             Mode = MappingMode.MappingMode_Keys;
 
             //MappingMode_Keys
-            String[] replay = Data.Substring(4).Split('+');
+            String[] parts = Data.Substring(4).Split('+');
 
-            foreach (String sz in replay)
+            foreach (String sz in parts)
             {
                if (InputMappingSystem2.StringToKeyMap.ContainsKey(sz))
                {
@@ -505,7 +505,7 @@ namespace DRADEREX
          }
 
          String ret = "";
-         String ret2 = "";
+         String plainKeys = "";
          String ctrl = "";
          String alt = "";
          String shift = "";
@@ -524,13 +524,13 @@ namespace DRADEREX
             }
             else
             {
-               ret2 += (ret2 != "" ? "+" : "") + InputMappingSystem2.KeyToStringMap[key.Key];
+               plainKeys += (plainKeys != "" ? "+" : "") + InputMappingSystem2.KeyToStringMap[key.Key];
             }
          }
          if (ctrl != "") { ret = ctrl; ret += "+";  }
          if (alt != "") { ret += alt; ret += "+";  }
          if (shift != "") { ret += shift; ret += "+";  }
-         ret = ret + ret2;
+         ret = ret + plainKeys;
          return ret;
       }
 
