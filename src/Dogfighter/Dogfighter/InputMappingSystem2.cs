@@ -371,7 +371,7 @@ namespace DRADEREX
         {
             while (!endjsthread)
             {
-                var js_count = DRADEREX.InputMappingSystem2.Joysticks.Count;
+                var js_count = Joysticks.Count;
                 for (int i = 0; i < js_count; i++)
                 {
                     try
@@ -379,12 +379,12 @@ namespace DRADEREX
 
                         #region Poll and Join
                         // Poll events from interface
-                        JoystickState state = DRADEREX.InputMappingSystem2.Joysticks[i].Device.GetCurrentState();
+                        JoystickState state = Joysticks[i].Device.GetCurrentState();
 
                         #region Buttons
                         int btc = state.Buttons.Length;
-                        if (DRADEREX.InputMappingSystem2.Joysticks[i].Device.Properties.InstanceName.Contains("X-56") ||
-                            DRADEREX.InputMappingSystem2.Joysticks[i].Device.Properties.InstanceName.Contains("X-55"))
+                        if (Joysticks[i].Device.Properties.InstanceName.Contains("X-56") ||
+                            Joysticks[i].Device.Properties.InstanceName.Contains("X-55"))
                         {
                             if (btc > 33)
                                 btc = 33;  //limit to first 33 buttons
@@ -392,19 +392,19 @@ namespace DRADEREX
 
                         for (int j = 0; j < btc; j++)
                         {
-                            if (DRADEREX.InputMappingSystem2.Joysticks[i].Buttons.ContainsKey(j))  //since dynamicly allocated dict only is sizeof map, avoids boxing for null stuffs
+                            if (Joysticks[i].Buttons.ContainsKey(j))  //since dynamicly allocated dict only is sizeof map, avoids boxing for null stuffs
                             {
-                                if (state.Buttons[j] != DRADEREX.InputMappingSystem2.Joysticks[i].Buttons[j].PreviousState && DRADEREX.InputMappingSystem2.Joysticks[i].Buttons[j].PreviousState == false)
+                                if (state.Buttons[j] != Joysticks[i].Buttons[j].PreviousState && Joysticks[i].Buttons[j].PreviousState == false)
                                 {
                                     if (JoystickButtonHandler != null)
                                         JoystickButtonHandler(i, j, 1);
-                                    DRADEREX.InputMappingSystem2.Joysticks[i].Buttons[j].SetState(state.Buttons[j]);
+                                    Joysticks[i].Buttons[j].SetState(state.Buttons[j]);
                                 }
-                                else if (state.Buttons[j] != DRADEREX.InputMappingSystem2.Joysticks[i].Buttons[j].PreviousState)
+                                else if (state.Buttons[j] != Joysticks[i].Buttons[j].PreviousState)
                                 {
                                     if (JoystickButtonHandler != null)
                                         JoystickButtonHandler(i, j, 0);
-                                    DRADEREX.InputMappingSystem2.Joysticks[i].Buttons[j].SetState(state.Buttons[j]);
+                                    Joysticks[i].Buttons[j].SetState(state.Buttons[j]);
                                 }
                             }
                         }
@@ -415,17 +415,17 @@ namespace DRADEREX
                         var pvc = state.PointOfViewControllers.Length;
                         for (int j = 0; j < pvc; j++)
                         {
-                            if (DRADEREX.InputMappingSystem2.Joysticks[i].POVs.ContainsKey(j) && state.PointOfViewControllers[j] != DRADEREX.InputMappingSystem2.Joysticks[i].POVs[j].PreviousState)
+                            if (Joysticks[i].POVs.ContainsKey(j) && state.PointOfViewControllers[j] != Joysticks[i].POVs[j].PreviousState)
                             {
                                 if (JoystickPovHandler != null)
                                     JoystickPovHandler(i, j, state.PointOfViewControllers[j]);
-                                DRADEREX.InputMappingSystem2.Joysticks[i].POVs[j].SetState(state.PointOfViewControllers[j]);
+                                Joysticks[i].POVs[j].SetState(state.PointOfViewControllers[j]);
                             }
                         }
                         #endregion
 
                         #region Axis
-                        foreach (var d in DRADEREX.InputMappingSystem2.Joysticks[i].Axes)
+                        foreach (var d in Joysticks[i].Axes)
                         {
                             bool changed = false;
                             int axisval = 0;
@@ -499,7 +499,7 @@ namespace DRADEREX
                     catch
                     {
                         //input lost or device unplugged: acquire it again for the next poll
-                        try { DRADEREX.InputMappingSystem2.Joysticks[i].Device.Acquire(); } catch { }
+                        try { Joysticks[i].Device.Acquire(); } catch { }
                     }
                 }
                 Thread.Sleep(PollSleepTime);
